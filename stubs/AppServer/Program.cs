@@ -177,7 +177,8 @@ namespace AppServer
 
     /// <summary>
     /// Mono writes fault replies without RelatesTo, so the client never matches them. Each fault
-    /// is built here from the exception's message, relating to the request's MessageId.
+    /// is built here from the exception's message, relating to the request's MessageId, with an
+    /// explicit fault code: Mono can't write the empty one of FaultException(string).
     /// </summary>
     class ManejadorFallas : IErrorHandler, IServiceBehavior
     {
