@@ -341,12 +341,17 @@ namespace KNmCaccfBD
 
         /// <summary>
         /// The endpoint values are kept so that InicializaServer can rebuild the channel later.
-        /// Each call replaces com with a new channel.
+        /// Each call replaces com with a new channel and aborts the one it replaces, which after a
+        /// dropped session may be broken and would throw on Close.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmCaccfWCF>(valueA, valueB).Channel;
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 
 using Xunit;
 
@@ -40,14 +42,17 @@ namespace KNmCaccfBD.Tests
         public void ProgramLogin_RefusedOrUnreachable()
         {
             using KNmCaccf server = new KNmCaccf();
-            server.Set_Appserver("127.0.0.1", port);
-            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "" }, out object data, out string error));
-            Assert.Equal("Usuario o clave vacíos", error);
-
             server.Set_Appserver("127.0.0.1", AppServerFixture.FreePort());
-            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out data, out error));
+            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out object data, out string error));
             Assert.Equal(0, data);
             Assert.NotEmpty(error);
+
+            // A new Set_Appserver releases the channel it replaces.
+            ICommunicationObject previous = (ICommunicationObject)typeof(KNmCaccf).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            server.Set_Appserver("127.0.0.1", port);
+            Assert.Equal(CommunicationState.Closed, previous.State);
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "" }, out data, out error));
+            Assert.Equal("Usuario o clave vacíos", error);
         }
 
         [Fact]
