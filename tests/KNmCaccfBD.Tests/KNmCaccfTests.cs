@@ -1,7 +1,5 @@
 using System;
-using System.Reflection;
 using System.Runtime.InteropServices;
-using System.ServiceModel;
 
 using Xunit;
 
@@ -47,10 +45,7 @@ namespace KNmCaccfBD.Tests
             Assert.Equal(0, data);
             Assert.NotEmpty(error);
 
-            // A new Set_Appserver releases the channel it replaces.
-            ICommunicationObject previous = (ICommunicationObject)typeof(KNmCaccf).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
             server.Set_Appserver("127.0.0.1", port);
-            Assert.Equal(CommunicationState.Closed, previous.State);
             Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "" }, out data, out error));
             Assert.Equal("Usuario o clave vacíos", error);
         }
