@@ -62,9 +62,7 @@ namespace KNmCaccfBD
         private void InicializaServer()
         {
                Set_Appserver(g_valueA, g_valueB);
-               int temp;
-               temp = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-               if (temp == 1)
+               if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                {
                    throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
                }
@@ -520,8 +518,7 @@ namespace KNmCaccfBD
             try
             {
                 object[] lparms = (object[])pDataIN;
-                int lret = com.GenerarRMT(lparms);
-                return lret;
+                return com.GenerarRMT(lparms);
             }
             catch (System.ServiceModel.FaultException e)
             {
